@@ -214,7 +214,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			try {
 				Guid gTaskId = InitializeAsync();
 				WorkerEventHandler oWorkerHandler = new WorkerEventHandler(EnumerateFolders);
-				oWorkerHandler.BeginInvoke(mstrPSTFilename, (AsyncOperation)mhdStateDictionary[gTaskId], new AsyncCallback(ExecuteCallback), gTaskId);
+				oWorkerHandler.BeginInvoke(mstrPSTFilename, (AsyncOperation)mhdStateDictionary[gTaskId], new AsyncCallback(ExecuteCallback), mhdStateDictionary[gTaskId]);
 			} catch(Exception _Exception) {
 				OnExecutionException(new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Error, $@"Error:  Execution failure {this.mstrCurrentOperation} as a result of {_Exception.Message}", (mintItemsProcessed * 100 / mintItemsCount), null));
 				if(mhdStateDictionary.Count > 0)
@@ -226,6 +226,12 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			}
 		}
 		public void Cancel() {
+			ArrayList alTasks;
+			lock(mhdStateDictionary.SyncRoot) {
+				alTasks = new ArrayList(mhdStateDictionary.Keys);
+			}
+			foreach(object gTask in alTasks)
+				CancelAsync(gTask);
 		}
 		public void CancelAsync(Object gTask) {
 			if(((AsyncOperation)mhdStateDictionary[gTask]) != null) {
@@ -240,9 +246,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 		/// </summary>
 		/// <param name="iarResult"></param>
 		private void ExecuteCallback(IAsyncResult iarResult) {
-			// Retrieve the delegate.
-			Guid gTaskId = (Guid)iarResult.AsyncState;
-			AsyncOperation oOperation = (AsyncOperation)mhdStateDictionary[gTaskId];
+			// Retrieve the operation; cancelling removed it from the collection but not from here.
+			AsyncOperation oOperation = (AsyncOperation)iarResult.AsyncState;
+			Guid gTaskId = (Guid)oOperation.UserSuppliedState;
+			bool blnCancelled = TaskCanceled(gTaskId);
 
 			// Remove the task from the collection.
 			lock(mhdStateDictionary.SyncRoot) {
@@ -251,7 +258,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			// Stop the timer; this Execution is Finished.
 			mswTime.Stop();
 			// Raise an event to complete the program
-			oOperation.PostOperationCompleted(this.onComplete, new CompleteEventArgs(mintMessagesExported, mintFoldersExported, LogEntryType.Information, $"Completed (Maybe put errors and warnings here?)", mswTime.Elapsed, null, false, null));
+			oOperation.PostOperationCompleted(this.onComplete, new CompleteEventArgs(mintMessagesExported, mintFoldersExported, LogEntryType.Information, $"Completed (Maybe put errors and warnings here?)", mswTime.Elapsed, null, blnCancelled, null));
 		}
 
 		private void EnumerateFolders(string strPSTFilename, AsyncOperation aoOperation) {
@@ -292,7 +299,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					long lngBlockBTAddress = hHeader.lngBlockBTAddress;
 					byte[] rgbFreeMap = hHeader.rgbFreeMap;
 					byte[] rgbFreePageMap = hHeader.rgbFreePageMap;
-					byte bCryptMethod = hHeader.bCryptMethod < (byte)0x03 ? hHeader.bCryptMethod : (byte)CryptMethodTypeEnum.NDB_CRYPT_NONE;
+					byte bCryptMethod = hHeader.bCryptMethod < (byte)0x03 ? hHeader.bCryptMethod : (byte)EncryptionTypes.None;
 					hHeader = null;
 					if(!blnUnicode)
 						br.ReadBytes(1024 * 16);
@@ -307,7 +314,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					mstrCurrentOperation = $"loading block entries";
 					aoOperation.Post(this.onProgress, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					//Build the PST BTree starting with the root
-					PSTBTreePage inpageBlockRoot = new PSTBTreePage(br, 0, BIDrawBlockBT, lngBlockBTAddress, PageTypes.Block, 0xFF, blnUnicode, @"BlockRoot", lngBlockBTAddress);
+					PSTBTreePage inpageBlockRoot = new PSTBTreePage(br, 0, BIDrawBlockBT, lngBlockBTAddress, PageTypes.BlockBTree, 0xFF, blnUnicode, @"BlockRoot", lngBlockBTAddress);
 					//Load the BTree into a more accessable SortedList
 					//This could add an enormous amount of memory usage to the program.
 					SortedList<ulong, TreeBlockEntry> tebeBlockEntryList = LoadBlockEntries(inpageBlockRoot);
@@ -316,7 +323,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					//Build the PST BTree starting with the root
 					mstrCurrentOperation = $"loading node entries";
 					aoOperation.Post(this.onProgress, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
-					PSTBTreePage inpageNodeRoot = new PSTBTreePage(br, 0, BIDrawNodeBT, lngNodeBTAddress, PageTypes.Node, 0xFF, blnUnicode, @"NodeRoot", lngNodeBTAddress);
+					PSTBTreePage inpageNodeRoot = new PSTBTreePage(br, 0, BIDrawNodeBT, lngNodeBTAddress, PageTypes.NodeBTree, 0xFF, blnUnicode, @"NodeRoot", lngNodeBTAddress);
 					//Load the BTree into a more accessable SortedList
 					//This could add an enormous amount of memory usage to the program.
 					SortedList<ulong, TreeNodeEntry> tnePropertyContextItemNodeListAll = LoadNodeEntries(inpageNodeRoot);
@@ -1045,7 +1052,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 				intPad = (512) * 495;
 				intAllocationPageCounter++;
 				if(intAllocationPageCounter >= intAllocationPageReps) {
-					sPSTAllocationPageMap.Add(new PSTMap(brReader, PageTypes.AllocationPageMap, blnUnicode));
+					sPSTAllocationPageMap.Add(new PSTMap(brReader, PageTypes.AllocationMap, blnUnicode));
 					intPad -= 1 * 512;
 					if(intAllocationPageCounter == intAllocationPageReps) {
 						curRep++;
@@ -1053,7 +1060,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					}
 					intAllocationPageCounter = 0;
 					if(curRep >= intAllocationMapReps) {
-						sPSTAllocationMapPage.Add(new PSTMap(brReader, PageTypes.AllocationMapPage, blnUnicode));
+						sPSTAllocationMapPage.Add(new PSTMap(brReader, PageTypes.FreeMap, blnUnicode));
 						intPad -= 1 * 512;
 						curAMPMap++;
 						curRep = 0;
@@ -1063,7 +1070,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 						}
 					}
 					if(curAPMap >= intPageReps) {
-						sPSTFreeMapPage.Add(new PSTMap(brReader, PageTypes.FreeMapPage, blnUnicode));
+						sPSTFreeMapPage.Add(new PSTMap(brReader, PageTypes.FreePageMap, blnUnicode));
 						intPad -= 1 * 512;
 						curFMap++;
 						curAPMap = 0;

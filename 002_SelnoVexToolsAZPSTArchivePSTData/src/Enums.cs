@@ -23,9 +23,9 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
     {
         HeapNode = 0x00,
         InternalNode = 0x01,
-        NormalFolder = 0x02,
+        NORMAL_FOLDER_PROPERTIES = 0x02,
         SearchFolder = 0x03,
-        NormalMessage = 0x04,
+        NORMAL_MESSAGE = 0x04,
         Attachment = 0x05,
         SearchUpdateQueue = 0x06,
         SearchCriteriaObject = 0x07,
@@ -33,12 +33,12 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         ContentsTableIndex = 0x0a,
         InboxReceiveFolderTable = 0x0b,
         OutboxQueue = 0x0c,
-        HierarchyTable = 0x0d,
-        ContentsTable = 0x0e,
+        HIERARCHY_TABLE = 0x0d,
+        CONTENTS_TABLE = 0x0e,
         AssociatedContentsTableFAI = 0x0f,
         SearchContentsTable = 0x10,
-        AttachmentTable = 0x11,
-        RecipientTable = 0x12,
+        ATTACHMENT_TABLE = 0x11,
+        RECIPIENT_TABLE = 0x12,
         SearchTableIndex = 0x13,
         LTP = 0x1f
     }

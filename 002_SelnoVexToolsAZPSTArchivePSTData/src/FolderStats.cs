@@ -52,7 +52,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                 bool bAbnormalType = true;
                     foreach (FolderStats fsValue in this.mslfsSubfolders.Values)
                     {
-                        if (fsValue.NIDType != NIDTypes.NormalFolder)
+                        if (fsValue.NIDType != NIDTypes.NORMAL_FOLDER_PROPERTIES)
                             bAbnormalType = false;
                         if (!bAbnormalType)
                             break;
@@ -63,7 +63,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                     {
                         foreach (FolderStats fsValue in this.mslfsEmptySubfolders.Values)
                         {
-                            if (fsValue.NIDType != NIDTypes.NormalFolder)
+                            if (fsValue.NIDType != NIDTypes.NORMAL_FOLDER_PROPERTIES)
                                 bAbnormalType = false;
                             if (!bAbnormalType)
                                 break;

@@ -20,6 +20,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         private SortedList<UInt32, Byte[]> mslbaSubNodes = new SortedList<UInt32, Byte[]>();
         private SortedList<UInt32, PSTHeap> mslphHeaps = new SortedList<UInt32, PSTHeap>();
         private HashSet<UInt64> mhs64BlocksInPath = new HashSet<UInt64>();
+        private SortedList<UInt32, SortedList<UInt32, List<Byte[]>>> mslsltbaLocalSubNodes = new SortedList<UInt32, SortedList<UInt32, List<Byte[]>>>();
         #endregion
 
         #region Public Methods
@@ -69,6 +70,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         {
             SortedList<UInt32, List<Byte[]>> sltbaSubNodes = new SortedList<UInt32, List<byte[]>>();
             mhs64BlocksInPath.Clear();
+            mslsltbaLocalSubNodes.Clear();
 
             if (sltbeBlockEntries.ContainsKey(m64BIDrawData))
             {
@@ -145,7 +147,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
 
             foreach (KeyValuePair<UInt32, PSTHeap> kvpPH in mslphHeaps)
             {
-                kvpPH.Value.ProcessHeap(NIDraw, kvpPH.Key, mslbaSubNodes, blnUnicode);
+                kvpPH.Value.ProcessHeap(NIDraw, kvpPH.Key, mslsltbaLocalSubNodes.ContainsKey(kvpPH.Key) ? JoinBlocks(mslsltbaLocalSubNodes[kvpPH.Key]) : mslbaSubNodes, blnUnicode);
             }
 
             if (mslphHeaps.Count > 0) mslbaSubNodes = null;
@@ -334,21 +336,8 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                                     // Gather block data Recursively
                                     SortedList<UInt32, List<Byte[]>> sltbaBlocks = LoadBlocks(brReader, blnUnicode, tbeSubSubItem, sltbeEntries, Convert.ToUInt32(wslEntry.NIDraw), bCryptMethod);
 
-                                    // Add to byte array
-                                    foreach (KeyValuePair<UInt32, List<Byte[]>> k in sltbaBlocks)
-                                    {
-                                        if (sltbaSubNodes.ContainsKey(k.Key))
-                                        {
-                                            foreach (Byte[] baBlock in k.Value)
-                                            {
-                                                sltbaSubNodes[k.Key].Add(baBlock);
-                                            }
-                                        }
-                                        else
-                                        {
-                                            sltbaSubNodes.Add(k.Key, k.Value);
-                                        }
-                                    }
+                                    // A subnode's own subnodes are local to it (their NIDs repeat those of other subnodes), so they are kept apart
+                                    mslsltbaLocalSubNodes[Convert.ToUInt32(wslEntry.NIDraw)] = sltbaBlocks;
                                 }
                                 else
                                 {
@@ -438,6 +427,22 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
             mhs64BlocksInPath.Remove(tbeEntry.BIDraw);
 
             return sltbaSubNodes;
+        }
+
+        /// <summary>
+        /// Joins each subnode's blocks end to end.
+        /// </summary>
+        private static SortedList<UInt32, Byte[]> JoinBlocks(SortedList<UInt32, List<Byte[]>> sltbaSubNodes)
+        {
+            SortedList<UInt32, Byte[]> slbaJoined = new SortedList<UInt32, Byte[]>();
+            foreach (KeyValuePair<UInt32, List<Byte[]>> kvpBlockKVP in sltbaSubNodes)
+            {
+                List<Byte> lbJoined = new List<Byte>();
+                foreach (Byte[] baBlock in kvpBlockKVP.Value)
+                    lbJoined.AddRange(baBlock);
+                slbaJoined.Add(kvpBlockKVP.Key, lbJoined.ToArray());
+            }
+            return slbaJoined;
         }
 
         private Byte[] DecryptBlock(Byte[] baBlock, Int32 intBID, Byte bAlgorithm)

@@ -11,10 +11,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive
 		/// <summary>
 		/// Shared by progress, completion and log entries to mark how serious a report is.
 		/// </summary>
-		Debug,
-		Log,
+		Verbose,
+		Information,
 		Warning,
-		Exception
+		Error
 	}
 	
 	/// <summary>
