@@ -110,7 +110,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                 case 0x0004: return BitConverter.ToSingle(baData, 0);
                 case 0x0005: return BitConverter.ToDouble(baData, 0);
                 case 0x0006: return BitConverter.ToInt64(baData, 0) / 10000m;
-                case 0x0007: return DateTime.FromOADate(BitConverter.ToDouble(baData, 0));
+                case 0x0007:
+                    double dblOADate = BitConverter.ToDouble(baData, 0);
+                    // An OLE date outside DateTime's range reads as MinValue.
+                    return dblOADate > -657435.0 && dblOADate < 2958466.0 ? DateTime.FromOADate(dblOADate) : DateTime.MinValue;
                 case 0x000A: return BitConverter.ToInt32(baData, 0);
                 case 0x000B: return baData[0] != 0;
                 case 0x0014: return BitConverter.ToInt64(baData, 0);
@@ -121,7 +124,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                     long lngFileTime = BitConverter.ToInt64(baData, 0);
                     // FILETIME counts 100 ns from 1601; a value past DateTime's range reads as MinValue.
                     return lngFileTime >= 0 && lngFileTime <= DateTime.MaxValue.Ticks - 504911232000000000L ? DateTime.FromFileTimeUtc(lngFileTime) : DateTime.MinValue;
-                case 0x0048: return new Guid(baData);
+                case 0x0048: return new Guid(SubArray(baData, 0, 16));
             }
             if ((u16Type & 0x1000) != 0)
             {
