@@ -512,6 +512,8 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					}
 					mintItemsCount += intFolders;
 					foreach(FolderStats fsExportFolder in pslfsMasterContentFoldersList.Values) {
+						if(TaskCanceled(aoOperation.UserSuppliedState))
+							break;
 						strExportPath = $"{mstrExportFolder}{(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 						DirectoryInfo diExportFolder = new DirectoryInfo(strExportPath);
 						mstrCurrentOperation = $"check export folder {strExportPath} existence";
@@ -524,6 +526,8 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 						List<ulong> plsulFolderMessageNIDList = new List<ulong>();
 						plsulFolderMessageNIDList.AddRange(fsExportFolder.Messages.Keys);
 						foreach(ulong u64NormalMessageNIDraw in plsulFolderMessageNIDList) {
+							if(TaskCanceled(aoOperation.UserSuppliedState))
+								break;
 							List<ulong> pltsulMessageContentsNIDList = pulltsulNIDList.FindAll(delegate (ulong u64FoundNIDraw) {
 								return (u64FoundNIDraw >> 5) == (u64NormalMessageNIDraw >> 5);
 							});

@@ -25,16 +25,18 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
             public ManualResetEvent Done = new ManualResetEvent(false);
         }
 
-        private static Run Execute(string strPSTFile, string strOutput, bool blnCancel = false)
+        private static Run Execute(string strPSTFile, string strOutput, string strCancelOnStatus = null)
         {
             Run rRun = new Run();
             Extract eEngine = new Extract();
-            eEngine.ExecutionProgress += (o, e) => { lock (rRun) rRun.Progress.Add(e); };
+            eEngine.ExecutionProgress += (o, e) => {
+                lock (rRun) rRun.Progress.Add(e);
+                if (e.Status == strCancelOnStatus)
+                    eEngine.Cancel();
+            };
             eEngine.ExecutionException += (o, e) => { lock (rRun) rRun.Exceptions.Add(e); };
             eEngine.ExecutionComplete += (o, e) => { rRun.Complete = e; rRun.Done.Set(); };
             eEngine.Execute(strPSTFile, strOutput, "", true, true);
-            if (blnCancel)
-                eEngine.Cancel();
             Assert.True(rRun.Done.WaitOne(TimeSpan.FromMinutes(5)), "ExecutionComplete was not raised");
             // Progress is posted to the thread pool and may land after the completion.
             Thread.Sleep(500);
@@ -107,9 +109,11 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
         [Fact]
         public void CancelEndsTheRunAsCancelled()
         {
-            Run rRun = Execute(SamplePST, NewFolder(), true);
+            string strOutput = NewFolder();
+            Run rRun = Execute(SamplePST, strOutput, "Found 71 items in 10 folders");
 
             Assert.True(rRun.Complete.Cancelled);
+            Assert.InRange(Directory.GetFiles(strOutput, "*.xml", SearchOption.AllDirectories).Length, 0, 70);
             Assert.Throws<InvalidOperationException>(() => rRun.Complete.ItemCount);
         }
     }
