@@ -62,9 +62,9 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         internal byte IndexDepth { get { return this.mbIndexDepth; } }
         internal uint HIDrawRoot { get { return this.m32HIDrawRoot; } }
         /// <summary>
-        /// Index lives in bits 5 to 14, e.g. raw 0x00010040 gives HID 2, type 0 and block index 1.
+        /// Index lives in bits 5 to 15, e.g. raw 0x00010040 gives HID 2, type 0 and block index 1.
         /// </summary>
-        internal ushort HID { get { return (ushort)((this.m32HIDrawRoot >> 5) & 0x3FF); } }
+        internal ushort HID { get { return (ushort)((this.m32HIDrawRoot >> 5) & 0x7FF); } }
         internal byte UserRootHIDType { get { return (byte)(this.m32HIDrawRoot & 0x1F); } }
         internal ushort HIDBlockIndex { get { return (ushort)(this.m32HIDrawRoot >> 16); } }
         internal List<PSTBTHLeaf> BTHLeaves { get { return this.mlpblBTHLeaves; } }

@@ -18,13 +18,16 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
             try
             {
                 XmlSerializer xs = new XmlSerializer(typeof(IntProperty));
-                StreamReader srReader = new StreamReader(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\property.xml");
-                XmlReaderSettings xrsSettings = new XmlReaderSettings();
-                xrsSettings.DtdProcessing = DtdProcessing.Ignore;
-                xrsSettings.XmlResolver = null;
-                XmlReader xrReader = XmlReader.Create(srReader, xrsSettings);
-                IntProperty epReader = (IntProperty)xs.Deserialize(xrReader);
-                srReader.Close();
+                IntProperty epReader;
+                // The using block closes the file even when it cannot be read.
+                using (StreamReader srReader = new StreamReader(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\property.xml"))
+                {
+                    XmlReaderSettings xrsSettings = new XmlReaderSettings();
+                    xrsSettings.DtdProcessing = DtdProcessing.Ignore;
+                    xrsSettings.XmlResolver = null;
+                    XmlReader xrReader = XmlReader.Create(srReader, xrsSettings);
+                    epReader = (IntProperty)xs.Deserialize(xrReader);
+                }
 
                 foreach (DynProperty wdpProp in epReader.Property)
                 {

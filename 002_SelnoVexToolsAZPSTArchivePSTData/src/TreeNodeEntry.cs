@@ -357,7 +357,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                             List<SIEntry> lstSIEntries = new List<SIEntry>();
                             do
                             {
-                                UInt64 ui64NIDrawEntry = Convert.ToUInt64(brReader.ReadInt32());
+                                UInt64 ui64NIDrawEntry = Convert.ToUInt64(brReader.ReadUInt32());
 
                                 if (blnUnicode)
                                 {
@@ -418,7 +418,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                 {
                     // If not internal pointers then direct data blocks
                     List<Byte[]> lstBlockData = new List<byte[]>();
-                    lstBlockData.Add(DecryptBlock(brReader.ReadBytes(tbeEntry.BlockLength), 0, bCryptMethod));
+                    lstBlockData.Add(DecryptBlock(brReader.ReadBytes(tbeEntry.BlockLength), unchecked((Int32)tbeEntry.BIDraw), bCryptMethod));
 
                     sltbaSubNodes.Add(u32HNID, lstBlockData);
                 }
