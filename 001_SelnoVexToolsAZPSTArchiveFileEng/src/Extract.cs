@@ -49,6 +49,8 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 		private Stopwatch mswTime = new Stopwatch();
 		private System.Timers.Timer mtTimer = new System.Timers.Timer(60000);
 		private HybridDictionary mhdStateDictionary = new HybridDictionary();
+		//The exception that aborted the current export, if any
+		private Exception mexError;
 
 		#endregion
 		#region Terminal methods
@@ -204,6 +206,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			mintItemsCount = 10000;
 			mintMessagesExported = 0;
 			mintFoldersExported = 0;
+			mexError = null;
 			mstrCurrentOperation = $"initializing export of {strPSTFilename}";
 			OnExecutionProgress(new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Information, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), null));
 			mstrExportFolder = strExportFolder;
@@ -258,7 +261,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			// Stop the timer; this Execution is Finished.
 			mswTime.Stop();
 			// Raise an event to complete the program
-			oOperation.PostOperationCompleted(this.onComplete, new CompleteEventArgs(mintMessagesExported, mintFoldersExported, LogEntryType.Information, $"Completed (Maybe put errors and warnings here?)", mswTime.Elapsed, null, blnCancelled, null));
+			oOperation.PostOperationCompleted(this.onComplete, new CompleteEventArgs(mintMessagesExported, mintFoldersExported, LogEntryType.Information, $"Completed (Maybe put errors and warnings here?)", mswTime.Elapsed, mexError, blnCancelled, null));
 		}
 
 		private void EnumerateFolders(string strPSTFilename, AsyncOperation aoOperation) {
@@ -279,7 +282,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					}
 
 					mstrCurrentOperation = $"opening file {mstrPSTFilename}";
-					fs = new FileStream(mstrPSTFilename, FileMode.Open);
+					fs = new FileStream(mstrPSTFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 					br = new BinaryReader(fs);
 					br.BaseStream.Seek(0x00, SeekOrigin.Begin);
 					mstrCurrentOperation = $"reading {mstrPSTFilename} header information";
@@ -722,9 +725,9 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 																					xmlWriteMessage.WriteString(pvTag.XMLValue);
 																				xmlWriteMessage.WriteEndElement();
 																			}
-																			if(sltRecord.ContainsKey(0x37010102)) {
+																			if(mblnWriteAttachmentBinary && sltRecord.ContainsKey(0x37010102)) {
 																				//This attachment is saved to the file system next to the message.
-																				string strAttachmentFileName = ReplaceForbiddenCharacter($@"attachment{intAttachmentRow}.{((sltRecord.ContainsKey(0x3703001F)) ? sltRecord[0x3703001F].Value : ".bin")}");
+																				string strAttachmentFileName = ReplaceForbiddenCharacter($@"attachment{intAttachmentRow}{((sltRecord.ContainsKey(0x3703001F)) ? sltRecord[0x3703001F].Value : ".bin")}");
 																				if(sltRecord.ContainsKey(0x3707001F)) {
 																					if(sltRecord[0x3707001F].Value.ToString().Length > 0) {
 																						strAttachmentFileName = ReplaceForbiddenCharacter($@"{sltRecord[0x3707001F].Value}");
@@ -879,6 +882,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					}
 					#endregion
 				} catch(System.Exception _Exception) {
+					mexError = _Exception;
 					aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Error, $@"Error:  Execution failure {mstrCurrentOperation} as a result of {_Exception.Message}", (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 				} finally {
 					//Close out the stream reader
@@ -1051,7 +1055,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			int curAPMap = 0;
 			int curAMPMap = 0;
 			int curFMap = 0;
-			while(brReader.PeekChar() != -1) {
+			while(brReader.BaseStream.Position < brReader.BaseStream.Length) {
 				sPSTPageMap.Add(new PSTMap(brReader, PageTypes.PageMap, blnUnicode));
 				intPad = (512) * 495;
 				intAllocationPageCounter++;
@@ -1104,7 +1108,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					if(tEntry.GetType() == typeof(PSTBTreePage)) {
 						childNodes = LoadNodeEntries((PSTBTreePage)tEntry);
 						foreach(KeyValuePair<ulong, TreeNodeEntry> nodeEntry in childNodes) {
-							foundNodes.Add(nodeEntry.Key, nodeEntry.Value);
+							if(!foundNodes.ContainsKey(nodeEntry.Key))
+								foundNodes.Add(nodeEntry.Key, nodeEntry.Value);
+							else
+								foundNodes[nodeEntry.Key].PathList.AddRange(nodeEntry.Value.PathList);
 						}
 					}
 					if(tEntry.GetType() == typeof(TreeNodeEntry)) {
@@ -1128,7 +1135,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					if(tEntry.GetType() == typeof(PSTBTreePage)) {
 						childNodes = LoadBlockEntries((PSTBTreePage)tEntry);
 						foreach(KeyValuePair<ulong, TreeBlockEntry> blockEntry in childNodes) {
-							foundBlocks.Add(blockEntry.Key, blockEntry.Value);
+							if(!foundBlocks.ContainsKey(blockEntry.Key))
+								foundBlocks.Add(blockEntry.Key, blockEntry.Value);
+							else
+								foundBlocks[blockEntry.Key].PathList.AddRange(blockEntry.Value.PathList);
 						}
 					}
 					if(tEntry.GetType() == typeof(TreeBlockEntry)) {

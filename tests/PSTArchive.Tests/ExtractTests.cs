@@ -25,7 +25,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
             public ManualResetEvent Done = new ManualResetEvent(false);
         }
 
-        private static Run Execute(string strPSTFile, string strOutput, string strCancelOnStatus = null)
+        private static Run Execute(string strPSTFile, string strOutput, string strCancelOnStatus = null, bool blnWriteAttachmentBinary = true)
         {
             Run rRun = new Run();
             Extract eEngine = new Extract();
@@ -36,7 +36,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
             };
             eEngine.ExecutionException += (o, e) => { lock (rRun) rRun.Exceptions.Add(e); };
             eEngine.ExecutionComplete += (o, e) => { rRun.Complete = e; rRun.Done.Set(); };
-            eEngine.Execute(strPSTFile, strOutput, "", true, true);
+            eEngine.Execute(strPSTFile, strOutput, "", true, blnWriteAttachmentBinary);
             Assert.True(rRun.Done.WaitOne(TimeSpan.FromMinutes(5)), "ExecutionComplete was not raised");
             // Progress is posted to the thread pool and may land after the completion.
             Thread.Sleep(500);
@@ -54,7 +54,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
         public void ExportsEveryMessageOfTheSampleWithItsAttachments()
         {
             string strOutput = NewFolder();
-            Run rRun = Execute(SamplePST, strOutput);
+            Run rRun;
+            // Another program that has the file open for reading does not stop the export.
+            using (new FileStream(SamplePST, FileMode.Open, FileAccess.Read, FileShare.Read))
+                rRun = Execute(SamplePST, strOutput);
 
             Assert.Null(rRun.Complete.Error);
             Assert.False(rRun.Complete.Cancelled);
@@ -99,11 +102,62 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
             File.WriteAllText(strText, string.Concat(Enumerable.Repeat("This is a text file, not a personal folders file.\n", 40)));
             Run rRun = Execute(strText, strOutput);
 
-            Assert.Null(rRun.Complete.Error);
-            Assert.Equal(0, rRun.Complete.ItemCount);
+            Assert.NotNull(rRun.Complete.Error);
             Assert.Contains(rRun.Exceptions, e => e.EntryType == LogEntryType.Warning && e.Status.Contains("dwMagic = 54-68-69-73 instead of 21-42-44-4E"));
-            Assert.Contains(rRun.Exceptions, e => e.EntryType == LogEntryType.Error && e.Status.StartsWith("Error:  Execution failure ") && e.Status.Contains(" as a result of "));
+            Assert.Contains(rRun.Exceptions, e => e.EntryType == LogEntryType.Error && e.Status.StartsWith("Error:  Execution failure ") && e.Status.EndsWith(" as a result of " + rRun.Complete.Error.Message));
             Assert.Empty(Directory.GetDirectories(strOutput));
+        }
+
+        [Fact]
+        public void ExportsAStoreWithCyclicEncodingAsItsPermutedOriginal()
+        {
+            // A copy of the sample whose data blocks are encoded with the cyclic method (MS-PST 5.2),
+            // keyed by the lower 32 bits of each block's BID, instead of the permutation.
+            string strCyclic = Path.Combine(NewFolder(), "cyclic.pst");
+            File.Copy(SamplePST, strCyclic);
+            using (FileStream fsCyclic = new FileStream(strCyclic, FileMode.Open))
+            {
+                BinaryReader brCyclic = new BinaryReader(fsCyclic);
+                PSTHeader phHeader = new PSTHeader(brCyclic);
+                Stack<PSTBTreePage> stkPages = new Stack<PSTBTreePage>();
+                stkPages.Push(new PSTBTreePage(brCyclic, 0, phHeader.BIDrawBlockBT, phHeader.lngBlockBTAddress, PageTypes.BlockBTree, 0xFF, true, "BlockRoot", phHeader.lngBlockBTAddress));
+                List<TreeBlockEntry> ltbeDataBlocks = new List<TreeBlockEntry>();
+                while (stkPages.Count > 0)
+                    foreach (TreeEntry teEntry in stkPages.Pop().SubEntries)
+                        if (teEntry is PSTBTreePage)
+                            stkPages.Push((PSTBTreePage)teEntry);
+                        else if (teEntry is TreeBlockEntry && !((TreeBlockEntry)teEntry).Internal)
+                            ltbeDataBlocks.Add((TreeBlockEntry)teEntry);
+                foreach (TreeBlockEntry tbeBlock in ltbeDataBlocks.GroupBy(b => b.BlockAddress).Select(g => g.First()))
+                {
+                    fsCyclic.Seek(tbeBlock.BlockAddress, SeekOrigin.Begin);
+                    byte[] baPlain = Crypto.Decrypt(brCyclic.ReadBytes(tbeBlock.BlockLength), tbeBlock.BlockLength, 0, 1);
+                    fsCyclic.Seek(tbeBlock.BlockAddress, SeekOrigin.Begin);
+                    fsCyclic.Write(Crypto.Decrypt(baPlain, baPlain.Length, unchecked((int)tbeBlock.BIDraw), 2), 0, baPlain.Length);
+                }
+                fsCyclic.Seek(513, SeekOrigin.Begin);                                    // bCryptMethod
+                fsCyclic.WriteByte(2);
+            }
+
+            string strOutput = NewFolder();
+            Run rRun = Execute(strCyclic, strOutput);
+
+            Assert.Equal(71, rRun.Complete.ItemCount);
+            byte[] baAttachment = File.ReadAllBytes(Path.Combine(strOutput, "lokay-m", "MLOKAY (Non-Privileged)", "Systems", "email20010130124400pma-att1-Navigating eRequest.doc"));
+            Assert.Equal(93696, baAttachment.Length);
+            Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, baAttachment.Take(4));
+        }
+
+        [Fact]
+        public void LeavesTheAttachmentDataOutWhenAskedTo()
+        {
+            string strOutput = NewFolder();
+            Run rRun = Execute(SamplePST, strOutput, blnWriteAttachmentBinary: false);
+
+            Assert.Equal(71, rRun.Complete.ItemCount);
+            string strSystems = Path.Combine(strOutput, "lokay-m", "MLOKAY (Non-Privileged)", "Systems");
+            Assert.Contains("Navigating eRequest.doc", File.ReadAllText(Path.Combine(strSystems, "email20010130124400pma.xml")));
+            Assert.Empty(Directory.GetFiles(strOutput, "*-att*", SearchOption.AllDirectories));
         }
 
         [Fact]
