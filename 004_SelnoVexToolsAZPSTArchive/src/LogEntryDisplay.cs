@@ -112,15 +112,15 @@ namespace SelnoVex.Tools.AZ.PSTArchive {
                     (LogEntryType)cbLogLevel.SelectedIndex,
                     DateTime.Now  
                 );
-                // StreamWriter replaces any existing file with that name.
-                StreamWriter srOutputFile = new StreamWriter(strLogFile);
-
-                // Serialize the log and clean up
-                xsMain.Serialize(
-                    srOutputFile,
-                    (List<LogEntry>)dgvLogViewer.DataSource
-                );
-                srOutputFile.Close();
+                // StreamWriter replaces any existing file with that name; the using block closes
+                // it even when serializing fails.
+                using (StreamWriter srOutputFile = new StreamWriter(strLogFile)) {
+                    // Serialize the log and clean up
+                    xsMain.Serialize(
+                        srOutputFile,
+                        (List<LogEntry>)dgvLogViewer.DataSource
+                    );
+                }
 
                 MessageBox.Show(
                     string.Format("Log file {0} saved", strLogFile),

@@ -28,7 +28,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive
             SetControls(false);
 
             mipExtract = (iPlug)cboEngine.SelectedItem;
-            // Handlers are attached on each run and detached on successful completion. If they
+            // Handlers are attached on each run and detached on completion. If they
             // were attached more than once, every event would be handled twice.
             mipExtract.ExecutionProgress += new ExecutionProgressEventHandler(mipExtract_ExecutionProgress);
             mipExtract.ExecutionComplete += new ExecutionCompleteEventHandler(mipExtract_ExecutionComplete);
@@ -79,7 +79,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive
             if (e.Error != null)
             {
                 sslStatus.ForeColor = System.Drawing.Color.Red;
-                sslStatus.Text = string.Format(e.Error.Message);
+                sslStatus.Text = e.Error.Message;
                 System.Diagnostics.Trace.Write(sslStatus.Text);
             }
             else
@@ -91,16 +91,16 @@ namespace SelnoVex.Tools.AZ.PSTArchive
                 sslStatus.Text = string.Format("{0} {1} item{2}, {3} folder{4} processed in {5}{6}{7:##}.{8:000} seconds", e.Status, e.ItemCount, e.ItemCount == 1 ? "" : "s", e.TaskCount, e.TaskCount == 1 ? "" : "s", e.ElapsedTime.Hours > 0 ? string.Format("{0} hour{1} ", e.ElapsedTime.Hours, e.ElapsedTime.Hours == 1 ? "" : "s") : "", (e.ElapsedTime.Hours > 0 || e.ElapsedTime.Minutes > 0) ? string.Format("{0} minute{1} ", e.ElapsedTime.Minutes, e.ElapsedTime.Minutes == 1 ? "" : "s") : "", e.ElapsedTime.Seconds, e.ElapsedTime.Milliseconds);
                 System.Diagnostics.Trace.Write(sslStatus.Text);
 
-                // Detaching here lets the next Extract click attach a fresh set of handlers
-                // without duplicates.
-                mipExtract.ExecutionProgress -= new ExecutionProgressEventHandler(mipExtract_ExecutionProgress);
-                mipExtract.ExecutionComplete -= new ExecutionCompleteEventHandler(mipExtract_ExecutionComplete);
-                mipExtract.ExecutionException -= new ExecutionExceptionEventHandler(mipExtract_ExecutionException);
-                mipExtract = null;
-
                 mlleExtractionLog.Add(new LogEntry(e.EntryType, string.Format("{0} {1} item{2}, {3} folder{4} processed in {5}{6}{7:##}.{8:000} seconds", e.Status, e.ItemCount, e.ItemCount == 1 ? "" : "s", e.TaskCount, e.TaskCount == 1 ? "" : "s", e.ElapsedTime.Hours > 0 ? string.Format("{0} hour{1} ", e.ElapsedTime.Hours, e.ElapsedTime.Hours == 1 ? "" : "s") : "", (e.ElapsedTime.Hours > 0 || e.ElapsedTime.Minutes > 0) ? string.Format("{0} minute{1} ", e.ElapsedTime.Minutes, e.ElapsedTime.Minutes == 1 ? "" : "s") : "", e.ElapsedTime.Seconds, e.ElapsedTime.Milliseconds)));
-                SetControls(true);
             }
+
+            // Detaching here, whether the run succeeded or failed, lets the next Extract click
+            // attach a fresh set of handlers without duplicates.
+            mipExtract.ExecutionProgress -= new ExecutionProgressEventHandler(mipExtract_ExecutionProgress);
+            mipExtract.ExecutionComplete -= new ExecutionCompleteEventHandler(mipExtract_ExecutionComplete);
+            mipExtract.ExecutionException -= new ExecutionExceptionEventHandler(mipExtract_ExecutionException);
+            mipExtract = null;
+            SetControls(true);
 
             // Only the completion event passes true, so the log is saved once per run and never on
             // a progress event.

@@ -121,5 +121,28 @@ namespace SelnoVex.Tools.AZ.PSTArchive.Tests
                 ledLog.Close();
             }
         }
+
+        [Fact]
+        public void AFailedRunShowsItsErrorAndLeavesTheWindowReadyForTheNext()
+        {
+            using (PSTArchiveUI paWindow = OpenWindow())
+            {
+                ChooseInput(paWindow, ExtractTests.SamplePST, ExtractTests.NewFolder());
+                // Another program holds the file open for itself alone.
+                using (new FileStream(ExtractTests.SamplePST, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    ExtractAndWait(paWindow);
+
+                Assert.Equal(System.Drawing.Color.Red, Status(paWindow).ForeColor);
+                Assert.Contains(ExtractTests.SamplePST, Status(paWindow).Text);
+                Assert.True(Find<Button>(paWindow, "btnExtract").Enabled);
+
+                // Once the file is free, the next run is handled once.
+                ExtractAndWait(paWindow);
+                Assert.Contains(" 71 items, 5 folders processed in ", Status(paWindow).Text);
+                LogEntryDisplay ledLog = Application.OpenForms.OfType<LogEntryDisplay>().Single();
+                Assert.Single((List<LogEntry>)Find<DataGridView>(ledLog, "dgvLogViewer").DataSource, e => e.Entry == "Found 71 items in 10 folders");
+                ledLog.Close();
+            }
+        }
     }
 }
