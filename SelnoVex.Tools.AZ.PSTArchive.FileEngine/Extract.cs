@@ -12,7 +12,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 	using System.Timers;
 	using System.Threading;
 	using System.Xml;
-	using SelnoVex.Tools.AZ.PSTArchive.FileEngine;
 	using SelnoVex.Tools.AZ.PSTArchive.PSTData;
 
 	public class Extract : Component, iPlug {

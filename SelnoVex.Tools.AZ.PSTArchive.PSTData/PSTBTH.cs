@@ -1,4 +1,3 @@
-using SelnoVex.Tools.General;
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,5 +1,3 @@
-using SelnoVex.Tools.General;
-
 namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
 {
     #region PSTDensityListPage class

@@ -1,4 +1,3 @@
-using SelnoVex.Tools.General;
 using System;
 using System.IO;
 

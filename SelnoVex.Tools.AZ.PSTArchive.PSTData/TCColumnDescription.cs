@@ -1,5 +1,4 @@
 using System;
-using SelnoVex.Tools.AZ.PSTArchive.PSTData;
 
 #pragma warning disable 01591
 

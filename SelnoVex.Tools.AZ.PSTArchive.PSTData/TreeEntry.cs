@@ -1,4 +1,3 @@
-using SelnoVex.Tools.General;
 using System.IO;
 
 namespace SelnoVex.Tools.AZ.PSTArchive.PSTData

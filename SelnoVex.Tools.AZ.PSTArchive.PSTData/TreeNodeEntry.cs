@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using SelnoVex.Tools.AZ.PSTArchive.PSTData;
 
 namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
 {
