@@ -383,7 +383,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 								memoryUsage = tnFolderItem.LoadData(br, blnUnicode, tebeBlockEntryList, bCryptMethod);
 								switch(tnFolderItem.NIDType) {
 									case NIDTypes.NORMAL_FOLDER_PROPERTIES:
-										if(tnFolderItem.Heaps.ContainsKey((uint)NIDTypes.NORMAL_FOLDER_PROPERTIES) && tnFolderItem.Heaps[(uint)NIDTypes.NORMAL_FOLDER_PROPERTIES].Context == (ContextType)PropertyContext.PSTPropertyContextTCVAType.BTHPropertyContext) {
+										if(tnFolderItem.Heaps.ContainsKey((uint)NIDTypes.NORMAL_FOLDER_PROPERTIES) && tnFolderItem.Heaps[(uint)NIDTypes.NORMAL_FOLDER_PROPERTIES].Context == ContextType.Property) {
 											SortedList<uint, PSTData.PropertyValue> sldpeFolderProperties = tnFolderItem.Heaps[(uint)NIDTypes.NORMAL_FOLDER_PROPERTIES].Properties;
 											string strFolderName = ((sldpeFolderProperties.ContainsKey(0x3001001F))) ?
 												Convert.ToString(sldpeFolderProperties[0x3001001F].Value) :
@@ -413,7 +413,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 										}
 										break;
 									case NIDTypes.HIERARCHY_TABLE:
-										if(tnFolderItem.Heaps.ContainsKey((uint)NIDTypes.HIERARCHY_TABLE) && tnFolderItem.Heaps[(uint)NIDTypes.HIERARCHY_TABLE].Context == (PSTData.ContextType)PropertyContext.PSTPropertyContextTCVAType.HeapOnNode) {
+										if(tnFolderItem.Heaps.ContainsKey((uint)NIDTypes.HIERARCHY_TABLE) && tnFolderItem.Heaps[(uint)NIDTypes.HIERARCHY_TABLE].Context == ContextType.Table) {
 											SortedList<uint, SortedList<uint, PSTData.PropertyValue>> slltsulHierarchyTable = tnFolderItem.Heaps[(uint)NIDTypes.HIERARCHY_TABLE].Table;
 											foreach(SortedList<uint, PSTData.PropertyValue> sltHierarchyRow in slltsulHierarchyTable.Values) {
 												ulong u64SubfolderNIDraw = ((sltHierarchyRow.ContainsKey(0x67F20003))) ? Convert.ToUInt64(sltHierarchyRow[0x67F20003].Value) : 0;
@@ -436,7 +436,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 										}
 										break;
 									case NIDTypes.CONTENTS_TABLE:
-										if(tnFolderItem.Heaps.ContainsKey((uint)NIDTypes.CONTENTS_TABLE) && tnFolderItem.Heaps[(uint)NIDTypes.CONTENTS_TABLE].Context == (PSTData.ContextType)PropertyContext.PSTPropertyContextTCVAType.HeapOnNode) {
+										if(tnFolderItem.Heaps.ContainsKey((uint)NIDTypes.CONTENTS_TABLE) && tnFolderItem.Heaps[(uint)NIDTypes.CONTENTS_TABLE].Context == ContextType.Table) {
 											SortedList<uint, SortedList<uint, PSTData.PropertyValue>> slltsulContentsTable = tnFolderItem.Heaps[(uint)NIDTypes.CONTENTS_TABLE].Table;
 											foreach(SortedList<uint, PSTData.PropertyValue> sltContentsRow in slltsulContentsTable.Values) {
 												ulong u64MessageNIDraw = ((sltContentsRow.ContainsKey(0x67F20003))) ? Convert.ToUInt64(sltContentsRow[0x67F20003].Value) : 0;
@@ -553,7 +553,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 											if(tnMessage.Heaps.ContainsKey(u32NextItem)) {
 												switch((NIDTypes)(byte)((uint)u32NextItem & 0x1f)) {
 													case NIDTypes.NORMAL_MESSAGE:
-														if(tnMessage.Heaps[u32NextItem].Context == (ContextType)PropertyContext.PSTPropertyContextTCVAType.BTHPropertyContext) {
+														if(tnMessage.Heaps[u32NextItem].Context == ContextType.Property) {
 															//Have to assume that there is only one of these heap types per item
 															mstrCurrentOperation = $@"loading {tnMessage.Heaps[u32NextItem].Properties.Count} properties for message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															SortedList<uint, PSTData.PropertyValue> sldpeProperties = tnMessage.Heaps[u32NextItem].Properties;
@@ -680,7 +680,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 														}
 														break;
 													case NIDTypes.ATTACHMENT_TABLE:
-														if(tnMessage.Heaps[u32NextItem].Context == (PSTData.ContextType)PropertyContext.PSTPropertyContextTCVAType.HeapOnNode) {
+														if(tnMessage.Heaps[u32NextItem].Context == ContextType.Table) {
 															mstrCurrentOperation = $@"reading attachment table properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															SortedList<uint, SortedList<uint, PSTData.PropertyValue>> slltsulAttachmentTableProperties = tnMessage.Heaps[u32NextItem].Table;
 															//Build an xml dump of the attachment table
@@ -713,7 +713,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 																if(sltAttachmentTableProperties.ContainsKey(0x67F20003)) {
 																	uint intNextHeap = ((sltAttachmentTableProperties.ContainsKey(0x67F20003))) ? (uint)Convert.ToUInt32(sltAttachmentTableProperties[0x67F20003].Value) : 0;    //Get specific property
 																	if(tnMessage.Heaps.ContainsKey(intNextHeap)) {
-																		if(tnMessage.Heaps[intNextHeap].Context == (PSTData.ContextType)PropertyContext.PSTPropertyContextTCVAType.BTHPropertyContext) {
+																		if(tnMessage.Heaps[intNextHeap].Context == ContextType.Property) {
 																			SortedList<uint, PropertyValue> sltRecord = tnMessage.Heaps[intNextHeap].Properties;
 																			mstrCurrentOperation = $@"writing {sltRecord.Values.Count} attachment file properties for {strExportFile} from heap 0x{(ulong)intNextHeap:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																			foreach(PropertyValue pvTag in sltRecord.Values) {
@@ -771,7 +771,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 														}
 														break;
 													case NIDTypes.RECIPIENT_TABLE:
-														if(tnMessage.Heaps[u32NextItem].Context == (PSTData.ContextType)PropertyContext.PSTPropertyContextTCVAType.HeapOnNode) {
+														if(tnMessage.Heaps[u32NextItem].Context == ContextType.Table) {
 															mstrCurrentOperation = $@"reading recipient table properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															SortedList<uint, SortedList<uint, PSTData.PropertyValue>> slltsulRecipientTableProperties = tnMessage.Heaps[u32NextItem].Table;
 															//Build an xml dump of the recipient table

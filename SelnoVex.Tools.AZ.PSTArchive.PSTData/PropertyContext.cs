@@ -10,15 +10,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
     /// </summary>
     public class PropertyContext
     {
-        /// <summary>
-        /// The heap client signatures (bClientSig of the HNHDR) of the two contexts.
-        /// </summary>
-        public enum PSTPropertyContextTCVAType : byte
-        {
-            HeapOnNode = 0x7C,
-            BTHPropertyContext = 0xBC
-        }
-
         #region Internal Methods
         /// <summary>
         /// Reads the properties of the PC whose BTHHEADER is at hidUserRoot, keyed by full tag.
