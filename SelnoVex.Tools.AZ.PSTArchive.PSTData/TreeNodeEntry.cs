@@ -23,12 +23,12 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         #endregion
 
         #region Public Methods
-        public TreeNodeEntry(UInt64 ui64NIDraw, UInt64 ui64BIDrawData, UInt64 ui64NIDrawSub, UInt64 ui64NIDrawParent, String strPath, Int64 lngEntryAddress) 
+        public TreeNodeEntry(UInt64 ui64NIDraw, UInt64 ui64BIDrawData, UInt64 ui64BIDrawSub, UInt64 ui64NIDrawParent, String strPath, Int64 lngEntryAddress) 
             : base(strPath, lngEntryAddress)
         {
             m64NIDraw = ui64NIDraw;
             m64BIDrawData = ui64BIDrawData;
-            m64BIDrawSub = ui64NIDrawSub;
+            m64BIDrawSub = ui64BIDrawSub;
             m64NIDrawParent = ui64NIDrawParent;
 
             mlstrPath.Add(EntryPath);
@@ -109,7 +109,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
             {
                 if (kvpBlockKVP.Value.Count > 0 && kvpBlockKVP.Value[0] != null && kvpBlockKVP.Value[0].Length > 2 && kvpBlockKVP.Value[0][2] == 0xEC)	// LTP
                 {
-                    new PSTHeap(kvpBlockKVP.Value);
                     if (!mslphHeaps.ContainsKey(kvpBlockKVP.Key))
                     {
                         mslphHeaps.Add(kvpBlockKVP.Key, new PSTHeap(kvpBlockKVP.Value));
@@ -165,7 +164,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
             Int32 dwReferenceLength = -1;
 
             Int64 lngSubBLKCurrentPosition = 0;
-            Int64 lngBlockStartPosition = 0;
             Int64 lngBlockEndPosition = 0;
             SortedList<UInt32, List<byte[]>> sltbaSubNodes = new SortedList<uint, List<byte[]>>();
 
@@ -186,14 +184,14 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
             brReader.ReadBytes(intPaddingBytes);
             lngBlockEndPosition = brReader.BaseStream.Position;
 
-            PSTBlockTrailer bTailer = new PSTBlockTrailer(brReader, blnUnicode);
+            PSTBlockTrailer pbtTrailer = new PSTBlockTrailer(brReader, blnUnicode);
 
-            if (bTailer.BIDraw != tbeEntry.BIDraw)
+            if (pbtTrailer.BIDraw != tbeEntry.BIDraw)
             {
                 blnProcessNodeTrailer = false;
                 System.Diagnostics.Trace.Write(String.Format("*******NID 0x{0:x8} ERROR:  *********\nBIDraw:  0x{1:x8}; Address:  0x{2:x8}; Length:  0x{3:x8}; Entry Address:  0x{4:x8}; Path:  {5}\nTrailer:  BIDraw:  0x{6:x8}; Address:  0x{7:x8}; Remainder:  {8}; Padding:  {9}"
                     , NIDraw, tbeEntry.BIDraw, tbeEntry.BlockAddress, tbeEntry.BlockLength, tbeEntry.EntryAddress, tbeEntry.EntryPath
-                    , bTailer.BIDraw, lngBlockEndPosition, intPadding, intPaddingBytes));
+                    , pbtTrailer.BIDraw, lngBlockEndPosition, intPadding, intPaddingBytes));
 
                 List<TreeBlockEntry> lstFounds = new List<TreeBlockEntry>();
                 lstFounds.AddRange(sltbeEntries.Values);
@@ -284,10 +282,10 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                                 {
                                     Int32 dwPadding = brReader.ReadInt32();
                                 }
-                                UInt64 ui64BIDDrawEntry = (blnUnicode ? brReader.ReadUInt64() : Convert.ToUInt64(brReader.ReadUInt32()));
-                                UInt64 ui64BIDDrawSubEntry = (blnUnicode ? brReader.ReadUInt64() : Convert.ToUInt64(brReader.ReadUInt32()));
+                                UInt64 ui64BIDrawEntry = (blnUnicode ? brReader.ReadUInt64() : Convert.ToUInt64(brReader.ReadUInt32()));
+                                UInt64 ui64BIDrawSubEntry = (blnUnicode ? brReader.ReadUInt64() : Convert.ToUInt64(brReader.ReadUInt32()));
 
-                                SLEntry sleNew = new SLEntry(ui64NIDrawEntry, ui64BIDDrawEntry, ui64BIDDrawSubEntry);
+                                SLEntry sleNew = new SLEntry(ui64NIDrawEntry, ui64BIDrawEntry, ui64BIDrawSubEntry);
                                 if (sleNew.NIDraw > 0) lstSLEntries.Add(sleNew);
                             }
                             while (lstSLEntries.Count < shtNumberOfEntries);
@@ -364,8 +362,8 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
                                 }
                                 UInt64 ui64BIDrawEntry = (blnUnicode ? brReader.ReadUInt64() : Convert.ToUInt64(brReader.ReadUInt32()));
 
-                                SIEntry sleNew = new SIEntry(ui64NIDrawEntry, ui64BIDrawEntry);
-                                if (ui64NIDrawEntry > 0) lstSIEntries.Add(sleNew);
+                                SIEntry sieNew = new SIEntry(ui64NIDrawEntry, ui64BIDrawEntry);
+                                if (ui64NIDrawEntry > 0) lstSIEntries.Add(sieNew);
                             }
                             while (lstSIEntries.Count < shtNumberOfEntries);
                             lngSubBLKCurrentPosition = brReader.BaseStream.Position;
