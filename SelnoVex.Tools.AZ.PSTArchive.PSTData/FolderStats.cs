@@ -47,29 +47,29 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         {
             get
             {
-                // Despite the name, true means every subfolder seen is a normal folder; with no
-                // subfolders at all the result is true.
-                bool bAbnormalType = true;
+                // True when every subfolder seen is a normal folder, and when there are no
+                // subfolders at all.
+                bool bOnlyNormal = true;
                     foreach (FolderStats fsValue in this.mslfsSubfolders.Values)
                     {
                         if (fsValue.NIDType != NIDTypes.NORMAL_FOLDER_PROPERTIES)
-                            bAbnormalType = false;
-                        if (!bAbnormalType)
+                            bOnlyNormal = false;
+                        if (!bOnlyNormal)
                             break;
                     }
                     // Empty subfolders are checked only when no listed subfolder has already
                     // failed.
-                    if (bAbnormalType)
+                    if (bOnlyNormal)
                     {
                         foreach (FolderStats fsValue in this.mslfsEmptySubfolders.Values)
                         {
                             if (fsValue.NIDType != NIDTypes.NORMAL_FOLDER_PROPERTIES)
-                                bAbnormalType = false;
-                            if (!bAbnormalType)
+                                bOnlyNormal = false;
+                            if (!bOnlyNormal)
                                 break;
                         }
                     }
-                return bAbnormalType;
+                return bOnlyNormal;
             }
         }
         /// <summary>
