@@ -21,7 +21,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
         /// </summary>
         public PSTMap(Byte[] baBaseMap)
         {
-            mrgbMapBits = new Byte[0x80];
             mrgbMapBits = baBaseMap;
         }
 
@@ -34,7 +33,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.PSTData
             mlngInitialOffset = brReader.BaseStream.Position;
             if (!blnUnicode) dwPadding = brReader.ReadBytes(4);
 
-            mrgbMapBits = new Byte[0x1f0];
             rgbMapBits = brReader.ReadBytes(0x1f0);
 
             PageTrailer = new PSTPageTrailer(brReader, blnUnicode);
