@@ -548,7 +548,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 									if(tnMessage.NIDType == NIDTypes.NORMAL_MESSAGE) {
 										List<StringBuilder> plstOutputElementsList = new List<StringBuilder>();
 										string strExportMessageFilename = "";
-										bool blnDestinationUnmadeYet = false;
+										bool blnDestinationMade = false;
 										foreach(uint u32NextItem in sltHeaps) {
 											if(tnMessage.Heaps.ContainsKey(u32NextItem)) {
 												switch((NIDTypes)(byte)((uint)u32NextItem & 0x1f)) {
@@ -557,12 +557,12 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															//Have to assume that there is only one of these heap types per item
 															mstrCurrentOperation = $@"loading {tnMessage.Heaps[u32NextItem].Properties.Count} properties for message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															SortedList<uint, PSTData.PropertyValue> sldpeProperties = tnMessage.Heaps[u32NextItem].Properties;
-															if(!blnDestinationUnmadeYet) {
+															if(!blnDestinationMade) {
 																mstrCurrentOperation = $@"creating export message filename for message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																DateTime DeliveryTime = ((sldpeProperties.ContainsKey(0x0E060040))) ?
 																	Convert.ToDateTime(sldpeProperties[0x0E060040].Value) :
 																	DateTime.MinValue;    //Get specific property
-																blnDestinationUnmadeYet = !(DeliveryTime == DateTime.MinValue);
+																blnDestinationMade = !(DeliveryTime == DateTime.MinValue);
 																string strExportFormat = "";
 																string strMessageClass = ((sldpeProperties.ContainsKey(0x001A001F))) ?
 																	Convert.ToString(sldpeProperties[0x001A001F].Value) :
@@ -711,11 +711,11 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 																	xmlWriteMessage.WriteEndElement();
 																}
 																if(sltAttachmentTableProperties.ContainsKey(0x67F20003)) {
-																	uint intNextHeap = ((sltAttachmentTableProperties.ContainsKey(0x67F20003))) ? (uint)Convert.ToUInt32(sltAttachmentTableProperties[0x67F20003].Value) : 0;    //Get specific property
-																	if(tnMessage.Heaps.ContainsKey(intNextHeap)) {
-																		if(tnMessage.Heaps[intNextHeap].Context == ContextType.Property) {
-																			SortedList<uint, PropertyValue> sltRecord = tnMessage.Heaps[intNextHeap].Properties;
-																			mstrCurrentOperation = $@"writing {sltRecord.Values.Count} attachment file properties for {strExportFile} from heap 0x{(ulong)intNextHeap:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+																	uint u32NextHeap = ((sltAttachmentTableProperties.ContainsKey(0x67F20003))) ? (uint)Convert.ToUInt32(sltAttachmentTableProperties[0x67F20003].Value) : 0;    //Get specific property
+																	if(tnMessage.Heaps.ContainsKey(u32NextHeap)) {
+																		if(tnMessage.Heaps[u32NextHeap].Context == ContextType.Property) {
+																			SortedList<uint, PropertyValue> sltRecord = tnMessage.Heaps[u32NextHeap].Properties;
+																			mstrCurrentOperation = $@"writing {sltRecord.Values.Count} attachment file properties for {strExportFile} from heap 0x{(ulong)u32NextHeap:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																			foreach(PropertyValue pvTag in sltRecord.Values) {
 																				xmlWriteMessage.WriteStartElement(pvTag.Name);
 																				if(pvTag.InvalidChars)
@@ -754,8 +754,8 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 																				}
 																			}
 																		}
-																		mstrCurrentOperation = $@"removing attachment file heap 0x{(ulong)intNextHeap:x8} in {strExportFile} from message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
-																		tnMessage.Heaps.Remove(intNextHeap);
+																		mstrCurrentOperation = $@"removing attachment file heap 0x{(ulong)u32NextHeap:x8} in {strExportFile} from message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+																		tnMessage.Heaps.Remove(u32NextHeap);
 																	}
 																}
 																xmlWriteMessage.WriteEndElement();
