@@ -236,7 +236,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 				CancelAsync(gTask);
 		}
 		public void CancelAsync(Object gTask) {
-			if(((AsyncOperation)mhdStateDictionary[gTask]) != null) {
+			if(mhdStateDictionary[gTask] != null) {
 				lock(mhdStateDictionary.SyncRoot) {
 					mhdStateDictionary.Remove(gTask);
 				}
@@ -265,7 +265,6 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 
 		private void EnumerateFolders(string strPSTFilename, AsyncOperation aoOperation) {
 			bool blnUnicode = false;
-			StringBuilder xslrResources = new StringBuilder();
 			mstrCurrentOperation = $"loading property configuration file {Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\\property.xml";
 			string strExportPath = "";
 			FileStream fs = null;
@@ -293,15 +292,13 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 					#region  This next part just sets the object's data structure in memory; it does not modify the original file.
 					mstrCurrentOperation = $"loading {mstrPSTFilename} necessary header information";
 					blnUnicode = hHeader.Unicode;
-					ulong BIDrawNextPage = hHeader.BIDrawNextPage;
-					ulong BIDrawNext = hHeader.BIDrawNext;
 					ulong BIDrawNodeBT = hHeader.BIDrawNodeBT;
 					long lngNodeBTAddress = hHeader.lngNodeBTAddress;
 					ulong BIDrawBlockBT = hHeader.BIDrawBlockBT;
 					long lngBlockBTAddress = hHeader.lngBlockBTAddress;
 					byte[] rgbFreeMap = hHeader.rgbFreeMap;
 					byte[] rgbFreePageMap = hHeader.rgbFreePageMap;
-					byte bCryptMethod = hHeader.bCryptMethod < (byte)0x03 ? hHeader.bCryptMethod : (byte)EncryptionTypes.None;
+					byte bCryptMethod = hHeader.bCryptMethod < 0x03 ? hHeader.bCryptMethod : (byte)EncryptionTypes.None;
 					hHeader = null;
 					if(!blnUnicode)
 						br.ReadBytes(1024 * 16);
@@ -480,7 +477,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 								}
 								tnFolderItem = null;
 								tnePropertyContextItemNodeListAll.Remove(u64FolderItemNIDraw);
-								if(memoryUsage > (long)(512 * 1048576)) {
+								if(memoryUsage > 512 * 1048576) {
 									GC.Collect();
 								}
 							}
@@ -551,7 +548,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 										bool blnDestinationMade = false;
 										foreach(uint u32NextItem in sltHeaps) {
 											if(tnMessage.Heaps.ContainsKey(u32NextItem)) {
-												switch((NIDTypes)(byte)((uint)u32NextItem & 0x1f)) {
+												switch((NIDTypes)(byte)(u32NextItem & 0x1f)) {
 													case NIDTypes.NORMAL_MESSAGE:
 														if(tnMessage.Heaps[u32NextItem].Context == ContextType.Property) {
 															//Have to assume that there is only one of these heap types per item
@@ -657,7 +654,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															xwsPropertyWriter.ConformanceLevel = ConformanceLevel.Fragment;
 															xwsPropertyWriter.OmitXmlDeclaration = true;
 															XmlWriter xmlWriteMessage = XmlWriter.Create(stbfilePropertyExport, xwsPropertyWriter);
-															mstrCurrentOperation = $@"writing {sldpeProperties.Values.Count} message properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+															mstrCurrentOperation = $@"writing {sldpeProperties.Values.Count} message properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															foreach(PSTData.PropertyValue ppvPointer in sldpeProperties.Values) {
 																try {
 																	xmlWriteMessage.WriteStartElement(ppvPointer.Name);
@@ -675,13 +672,13 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															xmlWriteMessage.Close();
 															xwsPropertyWriter = null;
 															xmlWriteMessage = null;
-															mstrCurrentOperation = $@"adding message properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8} to XML output array; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+															mstrCurrentOperation = $@"adding message properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8} to XML output array; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															plstOutputElementsList.Add(stbfilePropertyExport);
 														}
 														break;
 													case NIDTypes.ATTACHMENT_TABLE:
 														if(tnMessage.Heaps[u32NextItem].Context == ContextType.Table) {
-															mstrCurrentOperation = $@"reading attachment table properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+															mstrCurrentOperation = $@"reading attachment table properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															SortedList<uint, SortedList<uint, PSTData.PropertyValue>> slltsulAttachmentTableProperties = tnMessage.Heaps[u32NextItem].Table;
 															//Build an xml dump of the attachment table
 															StringBuilder stbfilePropertyExport = new StringBuilder();
@@ -694,7 +691,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															int intAttachmentRow = 1;
 															foreach(SortedList<uint, PSTData.PropertyValue> sltAttachmentTableProperties in slltsulAttachmentTableProperties.Values) {
 																xmlWriteMessage.WriteStartElement("Attachment");
-																mstrCurrentOperation = $@"writing {sltAttachmentTableProperties.Values.Count} attachment table properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+																mstrCurrentOperation = $@"writing {sltAttachmentTableProperties.Values.Count} attachment table properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																foreach(PSTData.PropertyValue ppvEntry in sltAttachmentTableProperties.Values) {
 																	xmlWriteMessage.WriteStartElement(ppvEntry.Name);
 																	try {
@@ -711,11 +708,11 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 																	xmlWriteMessage.WriteEndElement();
 																}
 																if(sltAttachmentTableProperties.ContainsKey(0x67F20003)) {
-																	uint u32NextHeap = ((sltAttachmentTableProperties.ContainsKey(0x67F20003))) ? (uint)Convert.ToUInt32(sltAttachmentTableProperties[0x67F20003].Value) : 0;    //Get specific property
+																	uint u32NextHeap = ((sltAttachmentTableProperties.ContainsKey(0x67F20003))) ? Convert.ToUInt32(sltAttachmentTableProperties[0x67F20003].Value) : 0;    //Get specific property
 																	if(tnMessage.Heaps.ContainsKey(u32NextHeap)) {
 																		if(tnMessage.Heaps[u32NextHeap].Context == ContextType.Property) {
 																			SortedList<uint, PropertyValue> sltRecord = tnMessage.Heaps[u32NextHeap].Properties;
-																			mstrCurrentOperation = $@"writing {sltRecord.Values.Count} attachment file properties for {strExportFile} from heap 0x{(ulong)u32NextHeap:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+																			mstrCurrentOperation = $@"writing {sltRecord.Values.Count} attachment file properties for {strExportFile} from heap 0x{u32NextHeap:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																			foreach(PropertyValue pvTag in sltRecord.Values) {
 																				xmlWriteMessage.WriteStartElement(pvTag.Name);
 																				if(pvTag.InvalidChars)
@@ -754,7 +751,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 																				}
 																			}
 																		}
-																		mstrCurrentOperation = $@"removing attachment file heap 0x{(ulong)u32NextHeap:x8} in {strExportFile} from message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+																		mstrCurrentOperation = $@"removing attachment file heap 0x{u32NextHeap:x8} in {strExportFile} from message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																		tnMessage.Heaps.Remove(u32NextHeap);
 																	}
 																}
@@ -766,13 +763,13 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															xmlWriteMessage.Close();
 															xwsPropertyWriter = null;
 															xmlWriteMessage = null;
-															mstrCurrentOperation = $@"adding attachment properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8} to XML output array; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+															mstrCurrentOperation = $@"adding attachment properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8} to XML output array; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															plstOutputElementsList.Add(stbfilePropertyExport);
 														}
 														break;
 													case NIDTypes.RECIPIENT_TABLE:
 														if(tnMessage.Heaps[u32NextItem].Context == ContextType.Table) {
-															mstrCurrentOperation = $@"reading recipient table properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+															mstrCurrentOperation = $@"reading recipient table properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															SortedList<uint, SortedList<uint, PSTData.PropertyValue>> slltsulRecipientTableProperties = tnMessage.Heaps[u32NextItem].Table;
 															//Build an xml dump of the recipient table
 															StringBuilder stbfilePropertyExport = new StringBuilder();
@@ -783,7 +780,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															xmlWriteMessage.WriteStartElement("Recipients");
 															foreach(SortedList<uint, PSTData.PropertyValue> sltRecipientTableProperties in slltsulRecipientTableProperties.Values) {
 																xmlWriteMessage.WriteStartElement("Recipient");
-																mstrCurrentOperation = $@"writing {sltRecipientTableProperties.Values.Count} attachment table properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+																mstrCurrentOperation = $@"writing {sltRecipientTableProperties.Values.Count} attachment table properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 																foreach(PSTData.PropertyValue ppvEntry in sltRecipientTableProperties.Values) {
 																	xmlWriteMessage.WriteStartElement(ppvEntry.Name);
 																	try {
@@ -806,12 +803,12 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 															xmlWriteMessage.Close();
 															xwsPropertyWriter = null;
 															xmlWriteMessage = null;
-															mstrCurrentOperation = $@"adding recipient properties for {strExportFile} from heap 0x{(ulong)u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8} to XML output array; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+															mstrCurrentOperation = $@"adding recipient properties for {strExportFile} from heap 0x{u32NextItem:x8} in message 0x{u64MessageItemNIDraw:x8} to XML output array; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 															plstOutputElementsList.Add(stbfilePropertyExport);
 														}
 														break;
 												}
-												mstrCurrentOperation = $@"removing heap 0x{(ulong)u32NextItem:x8} in {strExportFile} from message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
+												mstrCurrentOperation = $@"removing heap 0x{u32NextItem:x8} in {strExportFile} from message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 												tnMessage.Heaps.Remove(u32NextItem);
 											}
 										}
@@ -854,7 +851,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 									}
 
 									mstrCurrentOperation = $@"memory usage {memoryUsage} after export of file {strExportFile} for message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
-									if(memoryUsage > (long)(512 * 1048576)) {
+									if(memoryUsage > 512 * 1048576) {
 										mstrCurrentOperation = $@"initiating garbage collection after export of file {strExportFile} for message 0x{u64MessageItemNIDraw:x8}; message {mintTaskItemsProcessed + 1} of {mintTaskItemsCount} in folder {(fsExportFolder.Path.Length > 0 ? fsExportFolder.Path : fsExportFolder.Name)}";
 										aoOperation.Post(this.onProgress, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 										GC.Collect();
@@ -908,108 +905,108 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 			if(!TaskCanceled(aoOperation.UserSuppliedState)) {
 				try {
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.dwMagic)) != "21-42-44-4E") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"dwMagic = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwMagic))} instead of 21-42-44-4E"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of dwMagic = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwMagic))} instead of 21-42-44-4E";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.wMagicClient)) != "53-4D") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"wMagicClient = {BitConverter.ToString(BitConverter.GetBytes(phHeader.wMagicClient))} instead of 53-4D"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of wMagicClient = {BitConverter.ToString(BitConverter.GetBytes(phHeader.wMagicClient))} instead of 53-4D";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.wVer != 0x000f && phHeader.wVer != 0x0017) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"invalid wVer = {phHeader.wVer} instead of 15 (ANSI) or 23 (Unicode).  Defaulting to ANSI."}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of invalid wVer = {phHeader.wVer} instead of 15 (ANSI) or 23 (Unicode).  Defaulting to ANSI.";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.wVerClient != 0x0013) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"invalid wVerClient = {phHeader.wVerClient} instead of 19"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of invalid wVerClient = {phHeader.wVerClient} instead of 19";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.bPlatformCreate != 0x01) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"invalid bPlatformCreate = 0x{phHeader.bPlatformCreate:X2} instead of 0x01"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of invalid bPlatformCreate = 0x{phHeader.bPlatformCreate:X2} instead of 0x01";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.bPlatformAccess != 0x01) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"invalid bPlatformAccess = 0x{phHeader.bPlatformAccess:X2} instead of 0x01"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of invalid bPlatformAccess = 0x{phHeader.bPlatformAccess:X2} instead of 0x01";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.dwReserved1OpenDBID)) != "00-00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"dwReserved1(OpenDBID) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwReserved1OpenDBID))} instead of 00-00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of dwReserved1(OpenDBID) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwReserved1OpenDBID))} instead of 00-00-00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.dwReserved2OpenClaimID)) != "00-00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"dwReserved2(OpenClaimID) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwReserved2OpenClaimID))} instead of 00-00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of dwReserved2(OpenClaimID) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwReserved2OpenClaimID))} instead of 00-00-00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.qwUnusedAlign)) != "00-00-00-00-00-00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"qwUnused(Align) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.qwUnusedAlign))} instead of 00-00-00-00-00-00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of qwUnused(Align) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.qwUnusedAlign))} instead of 00-00-00-00-00-00-00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.dwRootReservedcOrphans)) != "00-00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"dwRootReserved(cOrphans) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwRootReservedcOrphans))} instead of 00-00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of dwRootReserved(cOrphans) = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwRootReservedcOrphans))} instead of 00-00-00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.fAllocationMapValid != 0x02) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"fAllocationMapValid = 0x{phHeader.fAllocationMapValid:X2} instead of 0x02"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of fAllocationMapValid = 0x{phHeader.fAllocationMapValid:X2} instead of 0x02";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.bRootReservedbARVec != 0x00) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"bRootReservedbARVec = 0x{phHeader.bRootReservedbARVec:X2} instead of 0x00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of bRootReservedbARVec = 0x{phHeader.bRootReservedbARVec:X2} instead of 0x00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.wRootReservedcARVec)) != "00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"wRootReservedcARVec = {BitConverter.ToString(BitConverter.GetBytes(phHeader.wRootReservedcARVec))} instead of 00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of wRootReservedcARVec = {BitConverter.ToString(BitConverter.GetBytes(phHeader.wRootReservedcARVec))} instead of 00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.Unicode && BitConverter.ToString(BitConverter.GetBytes(phHeader.dwAlign)) != "00-00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"dwAlign = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwAlign))} instead of 00-00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of dwAlign = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwAlign))} instead of 00-00-00-00";
 						//This notification could become a bit annoying.
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					int i = 0;
 					int j = 0;
 					foreach(byte b in phHeader.rgbFreeMap) {
-						if(b != (byte)0xFF)
+						if(b != 0xFF)
 							j++;
 						i++;
 					}
 					if(j > 0) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"{j} of {i} rgbFreeMap entries not set to 0xFF"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of {j} of {i} rgbFreeMap entries not set to 0xFF";
 						//This notification could become a bit annoying.
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					j = 0;
 					i = 0;
 					foreach(byte b in phHeader.rgbFreePageMap) {
-						if(b != (byte)0xFF)
+						if(b != 0xFF)
 							j++;
 						i++;
 					}
 					if(j > 0) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"{j} of {i} rgbFreePageMap entries not set to 0xFF"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of {j} of {i} rgbFreePageMap entries not set to 0xFF";
 						//This notification could become a bit annoying.
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.bSentinel != 0x80) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"invalid bSentinel = 0x{phHeader.bSentinel:X2} instead of 0x80"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of invalid bSentinel = 0x{phHeader.bSentinel:X2} instead of 0x80";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
-					if(phHeader.bCryptMethod > (byte)2) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"unrecognized encryption method, assuming unencrypted; bCryptMethod = 0x{phHeader.bCryptMethod:X2} instead of <0x03"}";
+					if(phHeader.bCryptMethod > 2) {
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of unrecognized encryption method, assuming unencrypted; bCryptMethod = 0x{phHeader.bCryptMethod:X2} instead of <0x03";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Warning, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(BitConverter.GetBytes(phHeader.rgbReserved)) != "00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"rgbReserved = {BitConverter.ToString(BitConverter.GetBytes(phHeader.rgbReserved))} instead of 00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of rgbReserved = {BitConverter.ToString(BitConverter.GetBytes(phHeader.rgbReserved))} instead of 00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(!phHeader.Unicode && BitConverter.ToString(BitConverter.GetBytes(phHeader.dwCRCFull)) != "00-00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"ANSI dwReserved = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwCRCFull))} instead of 00-00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of ANSI dwReserved = {BitConverter.ToString(BitConverter.GetBytes(phHeader.dwCRCFull))} instead of 00-00-00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(BitConverter.ToString(phHeader.rgbReserved2) != "00-00-00") {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"rgbReserved2 = {BitConverter.ToString(phHeader.rgbReserved2)} instead of 00-00-00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of rgbReserved2 = {BitConverter.ToString(phHeader.rgbReserved2)} instead of 00-00-00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					if(phHeader.bReserved != 0x00) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"invalid bReserved = 0x{phHeader.bReserved:X2} instead of 0x00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of invalid bReserved = 0x{phHeader.bReserved:X2} instead of 0x00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 					j = 0;
@@ -1020,11 +1017,11 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 						i++;
 					}
 					if(j > 0) {
-						mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {$"{j} of {i} rgbReserved entries not set to 0x00"}";
+						mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of {j} of {i} rgbReserved entries not set to 0x00";
 						aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Verbose, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 					}
 				} catch(System.Exception _Exception) {
-					mstrCurrentOperation = $@"Warning:  Error found during {$"complete check of {mstrPSTFilename} header information"} as a result of {_Exception.Message}";
+					mstrCurrentOperation = $@"Warning:  Error found during complete check of {mstrPSTFilename} header information as a result of {_Exception.Message}";
 					aoOperation.Post(this.onException, new ProgressEventArgs(mintTaskItemsProcessed * 100 / mintTaskItemsCount, (mintItemsProcessed * 100 / mintItemsCount), mintMessagesExported, mintFoldersExported, LogEntryType.Error, mstrCurrentOperation, (mintItemsProcessed * 100 / mintItemsCount), aoOperation.UserSuppliedState));
 				}
 			}
@@ -1169,7 +1166,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive.FileEngine {
 		}
 
 		private bool TaskCanceled(object gTask) {
-			return ((AsyncOperation)mhdStateDictionary[gTask]) == null;
+			return mhdStateDictionary[gTask] == null;
 		}
 
 		private string ReplaceForbiddenCharacter(string strFile) {
