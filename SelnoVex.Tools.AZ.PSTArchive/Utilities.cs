@@ -76,8 +76,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive
 		public static List<string> GetPlugins(string strFilename)
 		{
 			// declara objects
-			Assembly objAssemly;
-			Type[] paramList;
+			Assembly objAssembly;
 			List<string> lstPlugs = new List<string>();
 
 			// check if file exists
@@ -92,16 +91,13 @@ namespace SelnoVex.Tools.AZ.PSTArchive
 			try
 			{
 				// load dll
-				objAssemly = Assembly.LoadFile(strFilename);
+				objAssembly = Assembly.LoadFile(strFilename);
 
 				// get types
-				foreach (Type objType in objAssemly.GetTypes())
+				foreach (Type objType in objAssembly.GetTypes())
 				{
-					// get interfaces
-					paramList = objType.GetInterfaces();
-
 					// get interface names
-					foreach (Type typPlugIn in paramList)
+					foreach (Type typPlugIn in objType.GetInterfaces())
 					{
 						// compare
 						if (typPlugIn.Name == typeof(iPlug).Name)
@@ -125,7 +121,7 @@ namespace SelnoVex.Tools.AZ.PSTArchive
 			}
 
 			// clear objects
-			objAssemly = null;
+			objAssembly = null;
 
 			// output
 			return lstPlugs;
